@@ -356,7 +356,7 @@ namespace Us.Standard.Ext
                     _autoReset.WaitOne();
                     if (waitroomidlist.Count == 0)
                     {
-                        break;
+                        continue;
                     }
 
                     var sw = Stopwatch.StartNew();

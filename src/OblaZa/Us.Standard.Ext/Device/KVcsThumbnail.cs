@@ -30,7 +30,7 @@ public class KVcsThumbnail
         static async Task CaptureWithFFmpegAsync(string input, string output)
         {
             // 添加超时
-            string arguments = $"-timeout 5000000 -i {QuoteArgument(input)} -vframes 1 -q:v 2 -y {QuoteArgument(output)}";
+            string arguments = $"-rw_timeout 5000000 -i {QuoteArgument(input)} -vframes 1 -q:v 2 -y {QuoteArgument(output)}";
 
             var process = new Process
             {
