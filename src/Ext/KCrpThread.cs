@@ -445,7 +445,7 @@ namespace Us.Standard.Ext
                         foreach (var rkey in errorRoom)
                         {
                             // 查找原始行数据
-                            var origin = KScsTools._crpconfig.roomlist.FirstOrDefault(t => t.tokenid == rkey);
+                            var origin = KScsTools._crpconfig.roomlist.FirstOrDefault(t => t.roomid == rkey);
                             if (origin != null)
                             {
                                 // 格式化输出
