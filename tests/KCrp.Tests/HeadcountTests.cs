@@ -24,8 +24,8 @@ public sealed class HeadcountFixture : IDisposable
         Records = Path.Combine(Dir, "records.jsonl");
         StandIn.Ffmpeg("-i", "/usr/lib/python3/dist-packages/skimage/data/astronaut.png", Path.Combine(Dir, "one.png"));
         StandIn.Ffmpeg("-i", Path.Combine(Dir, "one.png"), "-filter_complex", "[0][0]hstack=inputs=2", Path.Combine(Dir, "two.png"));
-        Crp = new StandIn("crpcore.py");
-        Mmu = new StandIn("mmu.py", Token, Records);
+        Crp = StandIn.Python("crpcore.py");
+        Mmu = StandIn.Python("mmu.py", Token, Records);
     }
 
     public void Dispose()

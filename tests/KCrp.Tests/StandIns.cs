@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -9,7 +10,7 @@ using Xunit;
 
 namespace KCrp.Tests;
 
-/// <summary>A stand-in of stubs/ run with Debian's python on 127.0.0.1; what it prints is kept.</summary>
+/// <summary>A stand-in server on 127.0.0.1 (stubs/ run with Debian's python, or ffmpeg); what it prints is kept.</summary>
 public sealed class StandIn : IDisposable
 {
     public static readonly string Root = FindRoot();
@@ -21,18 +22,21 @@ public sealed class StandIn : IDisposable
     public string Url => $"http://127.0.0.1:{Port}";
     public string Output { get { lock (_output) return _output.ToString(); } }
 
-    public StandIn(string script, params string[] args)
+    /// <summary>Starts the command that <paramref name="command"/> gives for a free port, and waits until it listens.</summary>
+    public StandIn(Func<int, string[]> command)
     {
-        var start = new ProcessStartInfo("/usr/bin/python3") { UseShellExecute = false, RedirectStandardError = true };
-        start.ArgumentList.Add(Path.Combine(Root, "stubs", script));
-        start.ArgumentList.Add(Port.ToString());
-        foreach (var arg in args) start.ArgumentList.Add(arg);
+        var argv = command(Port);
+        var start = new ProcessStartInfo(argv[0]) { UseShellExecute = false, RedirectStandardError = true };
+        foreach (var arg in argv[1..]) start.ArgumentList.Add(arg);
         _process = Process.Start(start);
         _process.ErrorDataReceived += (_, e) => { lock (_output) _output.AppendLine(e.Data); };
         _process.BeginErrorReadLine();
         Until(() => Listens(Port) || _process.HasExited, 30);
-        Assert.False(_process.HasExited, script + " did not start: " + Output);
+        Assert.False(_process.HasExited, argv[0] + " did not start: " + Output);
     }
+
+    public static StandIn Python(string script, params string[] args) =>
+        new StandIn(port => ["/usr/bin/python3", Path.Combine(Root, "stubs", script), port.ToString(), .. args]);
 
     public void Dispose()
     {
@@ -49,11 +53,10 @@ public sealed class StandIn : IDisposable
         return port;
     }
 
-    public static bool Listens(int port)
-    {
-        try { using var client = new TcpClient("127.0.0.1", port); return true; }
-        catch (SocketException) { return false; }
-    }
+    /// <summary>Reads the listening sockets, so that a one-client server is not used up by the check.</summary>
+    public static bool Listens(int port) =>
+        File.ReadLines("/proc/net/tcp").Skip(1).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            .Any(f => f[3] == "0A" && f[1].EndsWith($":{port:X4}"));
 
     public static void Until(Func<bool> done, int seconds)
     {
