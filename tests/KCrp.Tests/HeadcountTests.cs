@@ -159,4 +159,24 @@ public class HeadcountTests : IClassFixture<HeadcountFixture>, IDisposable
         Assert.Empty(Records());
         Assert.Empty(KCrpThread.waitroomidlist);
     }
+
+    [Fact]
+    public async Task Capture_and_count_give_the_reason_when_ffmpeg_or_CrpCore_cannot_do_their_part()
+    {
+        await Configure(HeadcountFixture.Token);
+        string note = KScsRunTools.getsavepath() + "/note.jpg";
+        Directory.CreateDirectory(UsKMapPath.UsPath(KScsRunTools.getsavepath()));
+        File.WriteAllText(UsKMapPath.UsPath(note), "not an image");
+        KScsTools._crpconfig.dict["r1"].student[0].url = _f.Dir + "/missing.png";
+
+        var unreadable = await KScsTools.screenshot(new KCrpEntity_Response { key = "r1", vtype = 2 });
+        var refused = await KScsTools.screenshot_count_file(new KCrpEntity_Response { key = "r1", pic = note });
+        KScsTools._crpconfig.crp.url = "http://127.0.0.1:" + StandIn.FreePort();
+        var unreachable = await KScsTools.screenshot_count_file(new KCrpEntity_Response { key = "r1", pic = note });
+
+        Assert.Equal((-1, -1, -1), (unreadable.result, refused.result, unreachable.result));
+        Assert.Contains("missing.png", unreadable.msg);
+        Assert.Contains("not an image", refused.msg);
+        Assert.Contains("Connection refused", unreachable.msg);
+    }
 }
