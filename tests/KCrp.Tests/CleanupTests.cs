@@ -34,7 +34,7 @@ public class CleanupTests : IDisposable
         string yesterday = Image("20261209", "c.jpg", 500, 1);
         string today = Image("20261210", "d.jpg", 1000, 0);
         string saved = UsKMapPath.UsPath("/usconfig/KVCS_Config_SpaceInfo.json");
-        File.Delete(saved);
+        if (File.Exists(saved)) File.Delete(saved);
         KCrpConfigSizeTools._crpsizeconfig.last_delete_day = "";
         var config = new KNCrp_Config { server_is_run = 1, retain_days = 7 };
         KCrpConfigTools._crp2config = config;
