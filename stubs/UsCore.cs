@@ -57,7 +57,7 @@ namespace Us.Core.BLL
 
         public static int SetConfig(string key, object value)
         {
-            UsKFileTools.UsWriteText(UsKMapPath.UsPath($"/usconfig/{key}.json"), UsKJSONTools.SerializeObject(value, true));
+            Us.Core.FrameWork.Utils.UsKConfigTools.UsK_SaveConfig(value, $"/usconfig/{key}.json");
             return 1;
         }
     }

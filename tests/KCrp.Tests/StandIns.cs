@@ -54,7 +54,7 @@ public sealed class StandIn : IDisposable
     }
 
     /// <summary>Reads the listening sockets, so that a one-client server is not used up by the check.</summary>
-    public static bool Listens(int port) =>
+    private static bool Listens(int port) =>
         File.ReadLines("/proc/net/tcp").Skip(1).Select(l => l.Split(' ', StringSplitOptions.RemoveEmptyEntries))
             .Any(f => f[3] == "0A" && f[1].EndsWith($":{port:X4}"));
 
