@@ -121,16 +121,18 @@ public class HeadcountTests : IClassFixture<HeadcountFixture>, IDisposable
     }
 
     [Fact]
-    public async Task Capture_then_count_goes_through_the_count_thread_and_a_room_without_camera_reports_zero()
+    public async Task Capture_then_count_goes_through_the_count_thread_for_rooms_counted_at_once_and_a_room_without_camera_reports_zero()
     {
         await Configure(HeadcountFixture.Token);
         Start(0, "2000-01-01", "0");
 
+        Assert.Equal(0, (await KCrpRunTools.KSceenShotIn_Obj(new HC_Run_RoomInfo { roomId = "r1", time = "00:00" })).result);
         Assert.Equal(0, (await KCrpRunTools.KSceenShotIn_Obj(new HC_Run_RoomInfo { roomId = "r2", time = "00:00" })).result);
         Assert.Equal(-1, (await KCrpRunTools.KSceenShotIn_Obj(new HC_Run_RoomInfo { roomId = "r3", time = "00:00" })).result);
 
-        StandIn.Until(() => Records().Count == 2, 30);
+        StandIn.Until(() => Records().Count == 3, 30);
         var records = Records().ToDictionary(r => r.GetProperty("room_id").GetString());
+        Assert.Equal("1", Count(records["r1"]));
         Assert.Equal("2", Count(records["r2"]));
         Assert.Equal("0", Count(records["r3"]));
     }
