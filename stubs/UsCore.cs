@@ -98,11 +98,6 @@ namespace Us.Core.Entity
 {
     public enum ENUM_UserInfoBind { WiseIOP }
 
-    public static class UserType
-    {
-        public const string UserAdministrator = "administrator";
-    }
-
     public class UUIDConfig_Set
     {
         public string appid { get; set; }

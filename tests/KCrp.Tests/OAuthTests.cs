@@ -42,7 +42,7 @@ public class OAuthTests : IClassFixture<OAuthFixture>
     public OAuthTests(OAuthFixture f) { }
 
     [Fact]
-    public void Redirect_code_user_and_sign_in_as_administrator()
+    public void Redirect_code_user_and_sign_in_with_the_role_the_provider_gives()
     {
         string login = _service.UsOAuth20_RedirectURL(_entity, _entity.otherstr);
         using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
@@ -59,7 +59,7 @@ public class OAuthTests : IClassFixture<OAuthFixture>
         Assert.Equal("Wang", user.username);
         string goUrl = "/";
         Assert.Equal(0, _service.UsOAuth20_CheckUserRoleID(_entity, ref user, ref goUrl).result);
-        Assert.Equal(UserType.UserAdministrator, user.roleid);
+        Assert.Equal("teacher", user.roleid);
     }
 
     [Fact]

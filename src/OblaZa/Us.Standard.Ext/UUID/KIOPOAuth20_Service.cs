@@ -104,7 +104,7 @@ public class KIOPOAuth20_Service : UUIDBaseService
         public APIResult UsOAuth20_CheckUserRoleID(UUIDConfig_Set entity, ref OAuth20_Basic_UserInfo userinfo,ref string _GoURL)
         {
             //读取科大的用户编号
-            //当前IOP 自动分配一个用户类型 在专有枚举类里面
+            //用户类型沿用 IOP 返回的 roleid
             KIOP_CheckUserRoleID(ref userinfo, entity);
 
             apiResult = KIOP_SSO_UserAuto_Login(userinfo, ref _GoURL, UsOAuth20_Type());
@@ -393,7 +393,7 @@ public class KIOPOAuth20_Service : UUIDBaseService
         /// <returns></returns>
         private void KIOP_CheckUserRoleID(ref OAuth20_Basic_UserInfo userinfo,UUIDConfig_Set entity)
         {
-            userinfo.roleid = UserType.UserAdministrator;
+            // 用户类型以 IOP 返回的 roleid 为准，不再一律设为管理员
             
         }
 
