@@ -163,11 +163,7 @@ namespace Us.Standard.UsTools
             _semaphore = new SemaphoreSlim(count);
         }
 
-        public Task WaitAsync()
-        {
-            _semaphore.Wait();
-            return Task.CompletedTask;
-        }
+        public Task WaitAsync() => _semaphore.WaitAsync();
 
         public void Release() => _semaphore.Release();
 

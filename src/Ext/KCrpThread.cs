@@ -404,21 +404,20 @@ namespace Us.Standard.Ext
                             }
                         }
 
-                        _FfmpegSemaphore.WaitAsync();
+                        _FfmpegSemaphore.WaitAsync().Wait();
                         var task = Task.Run(async () =>
                         {
                             try
                             {
-                                iNumber++;
-                                var kone = await KCrpRunTools.KSceenShotInV2(roomInfo, iNumber);
+                                var kone = await KCrpRunTools.KSceenShotInV2(roomInfo, Interlocked.Increment(ref iNumber));
                                 if (kone.result == 0)
                                 {
-                                    iYes++;
+                                    Interlocked.Increment(ref iYes);
                                 }
                                 else
                                 {
-                                    errorRoom.Add(roomInfo.roomId);
-                                    iNo++;
+                                    lock (errorRoom) errorRoom.Add(roomInfo.roomId);
+                                    Interlocked.Increment(ref iNo);
                                 }
                             }
                             catch (Exception ex)
@@ -484,6 +483,12 @@ namespace Us.Standard.Ext
                 }
 
                 _autoReset.Reset();
+
+                // 重新检查是否有新任务（防止丢失信号）
+                if (waitroomidlist.Count > 0)
+                {
+                    _autoReset.Set();
+                }
             }
 
 

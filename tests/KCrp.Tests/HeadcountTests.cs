@@ -80,7 +80,7 @@ public class HeadcountTests : IClassFixture<HeadcountFixture>, IDisposable
 
     private static string Count(JsonElement record) => record.GetProperty("count").GetString();
 
-    private static string Log()
+    internal static string Log()
     {
         using var stream = new FileStream(UsKMapPath.UsPath($"/log/{DateTime.Now:yyyy-MM-dd}.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
         return new StreamReader(stream).ReadToEnd();
@@ -135,6 +135,44 @@ public class HeadcountTests : IClassFixture<HeadcountFixture>, IDisposable
         Assert.Equal("1", Count(records["r1"]));
         Assert.Equal("2", Count(records["r2"]));
         Assert.Equal("0", Count(records["r3"]));
+    }
+
+    /// <summary>The rooms whose camera, a FIFO in the fixture's folder, an ffmpeg process is reading now.</summary>
+    private string[] Reading() =>
+        Directory.GetDirectories("/proc").Where(d => Path.GetFileName(d).All(char.IsDigit))
+            .Select(d => { try { return File.ReadAllText(d + "/cmdline").Split('\0'); } catch (IOException) { return []; } })
+            .Where(argv => argv.Length > 1 && argv[0].EndsWith("ffmpeg"))
+            .SelectMany(argv => argv).Where(a => a.StartsWith(_f.Dir + "/fifo-")).Select(a => a[(_f.Dir.Length + 6)..]).Order().ToArray();
+
+    private void Feed(string room) => File.WriteAllBytes(_f.Dir + "/fifo-" + room, File.ReadAllBytes(_f.Dir + "/one.png"));
+
+    [Fact]
+    public async Task A_batch_captures_work_count_rooms_at_once_counts_each_and_a_room_added_while_it_waits_runs_after_it()
+    {
+        await Configure(HeadcountFixture.Token);
+        foreach (var room in new[] { "r3", "r4", "r5" })
+        {
+            StandIn.Run("mkfifo", _f.Dir + "/fifo-" + room);
+            KScsTools._crpconfig.dict[room] = new KN_K_Crp_Config_RoomVideoItem { student = { new KN_K_Crp_VideoItem { id = room, url = _f.Dir + "/fifo-" + room } } };
+        }
+        int from = Log().Length;
+
+        Start(1, "2000-01-01", "0", "r3", "r4", "r5");
+
+        StandIn.Until(() => Reading().Length == 2, 10);
+        Thread.Sleep(1000);
+        Assert.Equal(["r3", "r4"], Reading());
+        Feed("r3");
+        StandIn.Until(() => Reading().SequenceEqual(["r4", "r5"]), 10);
+        var added = new KNCrp_Config { is_start_run_once = 1 };
+        added.times.Add(new KNCrp_Config_Times { room = { new KNCrp_Config_Room { roomId = "r2" } } });
+        KCrpThread.StartRunOnce(added);
+        Feed("r4");
+        Feed("r5");
+
+        StandIn.Until(() => Log()[from..].Contains("执行任务总数：3 个;成功：3 个;失败：0 个;"), 30);
+        StandIn.Until(() => Records().Count == 4, 30);
+        Assert.Equal("2", Count(Records().Single(r => r.GetProperty("room_id").GetString() == "r2")));
     }
 
     [Fact]

@@ -68,10 +68,11 @@ public sealed class StandIn : IDisposable
         }
     }
 
-    public static void Ffmpeg(params string[] args)
+    public static void Ffmpeg(params string[] args) => Run("ffmpeg", ["-y", "-loglevel", "error", .. args]);
+
+    public static void Run(string command, params string[] args)
     {
-        var start = new ProcessStartInfo("ffmpeg") { UseShellExecute = false, RedirectStandardError = true };
-        foreach (var arg in new[] { "-y", "-loglevel", "error" }) start.ArgumentList.Add(arg);
+        var start = new ProcessStartInfo(command) { UseShellExecute = false, RedirectStandardError = true };
         foreach (var arg in args) start.ArgumentList.Add(arg);
         using var process = Process.Start(start);
         string error = process.StandardError.ReadToEnd();
