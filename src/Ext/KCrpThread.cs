@@ -49,10 +49,10 @@ namespace Us.Standard.Ext
         public static void SetRoomInfo(KNCrp_Config config)
         {
             ThreadsDataClear();
-            SetFfmpegMaxConcurrency(config.work_count);
 
             // 停止现有线程（如果正在运行）
             StopThreads();
+            SetFfmpegMaxConcurrency(config.work_count);
 
 
             KScsRunTools.KSceenShot_Log($"配置信息设置:server_is_run={config.server_is_run}");
@@ -191,14 +191,14 @@ namespace Us.Standard.Ext
             // 唤醒"人数线程"
             _countSignal.Set();
 
-            // 等待线程完成（最多3秒）
+            // 等待线程完成
             try
             {
-                _scheduleThread?.Join(3000);
-                _executeThread?.Join(3000);
-                _uploadThread?.Join(3000);
-                _deleteThread?.Join(3000);
-                _countThread?.Join(3000);
+                _scheduleThread?.Join();
+                _executeThread?.Join();
+                _uploadThread?.Join();
+                _deleteThread?.Join();
+                _countThread?.Join();
             }
             catch (Exception ex)
             {

@@ -27,7 +27,7 @@ public class CleanupTests : IDisposable
     }
 
     [Fact]
-    public void The_delete_thread_removes_old_images_and_emptied_folders_and_saves_the_space_figures()
+    public void The_delete_thread_removes_old_images_and_emptied_folders_saves_the_space_figures_and_stops_before_a_new_one_starts()
     {
         string old = Image("20261101", "a.jpg", 100, 10);
         string oldBesideFresh = Image("20261209", "b.jpg", 100, 10);
@@ -51,6 +51,10 @@ public class CleanupTests : IDisposable
         Assert.Equal(1500, space.usedspace);
         Assert.Equal(500, space.lastdaygrow);
         Assert.Equal(space.totalspace - 1500, space.freespace);
+
+        int stopped = HeadcountTests.Log().Split("删除文件线程已停止").Length;
+        KCrpThread.SetRoomInfo(config);
+        Assert.Equal(stopped + 1, HeadcountTests.Log().Split("删除文件线程已停止").Length);
     }
 
     [Fact]
