@@ -27,7 +27,7 @@ public class ConfigTests
     }
 
     [Fact]
-    public async Task Kiop_config_keeps_a_config_with_an_enabled_CrpCore_and_refuses_one_without()
+    public async Task Kiop_config_keeps_a_config_with_an_enabled_CrpCore_also_without_a_web_section_and_refuses_one_without()
     {
         string body = """
             {"oserver":[{"server_type_enum":0,"isenable":1,"url":"http://127.0.0.1:1"}],
@@ -50,5 +50,10 @@ public class ConfigTests
 
         Assert.Equal(-1, refused.result);
         Assert.Equal(KRF_Tools.UsTools_ConfigNotFound, refused.msg);
+
+        var noWeb = await KScsTools.kiop_config(UsKJSONTools.DeserializeObject<KRtspServerConfig_Odata_CRP>(body.Replace("{\"iop_camera_student_id\":\"c1,c2\",\"iop_camera_teacher_id\":\"t1\"}", "null")));
+
+        Assert.Equal(0, noWeb.result);
+        Assert.Empty(ExtConfigTools.KVCS_Config_Basic().dict["r1"].student);
     }
 }

@@ -54,7 +54,7 @@ namespace Us.Standard.Ext
                 r.msg = KRF_Tools.UsTools_ConfigNotFound;
                 return r;
             }
-            entity.kweb = UsKJSONTools.DeserializeObject<KN_K_Crp_Web>( config.kweb.ToString() );
+            entity.kweb = config.kweb == null ? null : UsKJSONTools.DeserializeObject<KN_K_Crp_Web>( config.kweb.ToString() );
             if (entity.kweb != null)
             {//校验iop camera_id
                 if (!string.IsNullOrEmpty(entity.kweb.iop_camera_teacher_id))
@@ -86,16 +86,16 @@ namespace Us.Standard.Ext
                     dict.Add(roomid, new KN_K_Crp_Config_RoomVideoItem());
                 }
                 var id = video.id;
-                if (entity.kweb.camera_teacher_id.Contains(id))
+                if (entity.kweb?.camera_teacher_id.Contains(id) == true)
                 {
                     dict[roomid].teacher.Add(video);
                 }
 
-                if (entity.kweb.camera_student_id.Contains(id))
+                if (entity.kweb?.camera_student_id.Contains(id) == true)
                 {
                     dict[roomid].student.Add(video);
                 }
-                if (entity.kweb.camera_pc_id.Contains(id))
+                if (entity.kweb?.camera_pc_id.Contains(id) == true)
                 {
                     dict[roomid].pc.Add(video);
                 }
