@@ -26,9 +26,11 @@ public static class KvcsSendCtrl
             if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                 throw new PlatformNotSupportedException("SendCtrlC Only Windows");
 
-            AttachConsole((uint)process.Id);
-            GenerateConsoleCtrlEvent(CTRL_C_EVENT, (uint)process.Id);
-            FreeConsole();
+            if (AttachConsole((uint)process.Id))
+            {
+                GenerateConsoleCtrlEvent(CTRL_C_EVENT, (uint)process.Id);
+                FreeConsole();
+            }
         }
 
         /// <summary>
