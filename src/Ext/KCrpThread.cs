@@ -112,6 +112,9 @@ namespace Us.Standard.Ext
                 
                 foreach(var item in roomInfo)
                 {
+                    if (string.IsNullOrEmpty(item.roomId))
+                        continue;
+
                     if (!waitroomidlist.ContainsKey(item.roomId))
                     {
                         waitroomidlist.Add(item.roomId, new HC_Run_RoomInfo()

@@ -87,11 +87,11 @@ public class HeadcountTests : IClassFixture<HeadcountFixture>, IDisposable
     }
 
     [Fact]
-    public async Task Run_once_reports_each_room_with_its_count_and_images_and_logs_the_room_without_camera()
+    public async Task Run_once_reports_each_room_with_its_count_and_images_logs_the_room_without_camera_and_passes_over_an_empty_id()
     {
         await Configure(HeadcountFixture.Token);
 
-        Start(1, "2000-01-01", "0", "r1", "r2", "r3");
+        Start(1, "2000-01-01", "0", "", "r1", "r2", "r3");
 
         StandIn.Until(() => Records().Count == 2 && Log().Contains("失败的教室列表：A103/r3"), 60);
         var records = Records().ToDictionary(r => r.GetProperty("room_id").GetString());
