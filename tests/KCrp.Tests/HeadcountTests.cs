@@ -137,14 +137,17 @@ public class HeadcountTests : IClassFixture<HeadcountFixture>, IDisposable
         Assert.Equal("0", Count(records["r3"]));
     }
 
-    /// <summary>The rooms whose camera, a FIFO in the fixture's folder, an ffmpeg process is reading now.</summary>
+    /// <summary>A room's camera for the batch test: a FIFO in the fixture's folder.</summary>
+    private string Fifo(string room) => _f.Dir + "/fifo-" + room;
+
+    /// <summary>The rooms whose camera FIFO an ffmpeg process is reading now.</summary>
     private string[] Reading() =>
         Directory.GetDirectories("/proc").Where(d => Path.GetFileName(d).All(char.IsDigit))
             .Select(d => { try { return File.ReadAllText(d + "/cmdline").Split('\0'); } catch (IOException) { return []; } })
             .Where(argv => argv.Length > 1 && argv[0].EndsWith("ffmpeg"))
-            .SelectMany(argv => argv).Where(a => a.StartsWith(_f.Dir + "/fifo-")).Select(a => a[(_f.Dir.Length + 6)..]).Order().ToArray();
+            .SelectMany(argv => argv).Where(a => a.StartsWith(Fifo(""))).Select(a => a[Fifo("").Length..]).Order().ToArray();
 
-    private void Feed(string room) => File.WriteAllBytes(_f.Dir + "/fifo-" + room, File.ReadAllBytes(_f.Dir + "/one.png"));
+    private void Feed(string room) => File.WriteAllBytes(Fifo(room), File.ReadAllBytes(_f.Dir + "/one.png"));
 
     [Fact]
     public async Task A_batch_captures_work_count_rooms_at_once_counts_each_and_a_room_added_while_it_waits_runs_after_it()
@@ -152,8 +155,8 @@ public class HeadcountTests : IClassFixture<HeadcountFixture>, IDisposable
         await Configure(HeadcountFixture.Token);
         foreach (var room in new[] { "r3", "r4", "r5" })
         {
-            StandIn.Run("mkfifo", _f.Dir + "/fifo-" + room);
-            KScsTools._crpconfig.dict[room] = new KN_K_Crp_Config_RoomVideoItem { student = { new KN_K_Crp_VideoItem { id = room, url = _f.Dir + "/fifo-" + room } } };
+            StandIn.Run("mkfifo", Fifo(room));
+            KScsTools._crpconfig.dict[room] = new KN_K_Crp_Config_RoomVideoItem { student = { new KN_K_Crp_VideoItem { id = room, url = Fifo(room) } } };
         }
         int from = Log().Length;
 
