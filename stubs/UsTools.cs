@@ -11,7 +11,6 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Threading;
-using System.Threading.Tasks;
 using Us.Core.FrameWork;
 using Us.Standard.UsTools.UsFile;
 
@@ -151,23 +150,6 @@ namespace Us.Standard.UsTools
     {
         /// <summary>站点路径（/usconfig/x.json）映射到程序所在目录下</summary>
         public static string UsPath(string sitePath) => Path.Combine(AppContext.BaseDirectory, sitePath.TrimStart('/', '\\'));
-    }
-
-    /// <summary>调用方不 await：WaitAsync 在此等到有空位才返回</summary>
-    public class UsKSemaphoreSlim : IDisposable
-    {
-        private readonly SemaphoreSlim _semaphore;
-
-        public UsKSemaphoreSlim(int count)
-        {
-            _semaphore = new SemaphoreSlim(count);
-        }
-
-        public Task WaitAsync() => _semaphore.WaitAsync();
-
-        public void Release() => _semaphore.Release();
-
-        public void Dispose() => _semaphore.Dispose();
     }
 
     public static class UsKStringExtensions

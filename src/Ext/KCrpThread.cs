@@ -35,7 +35,7 @@ namespace Us.Standard.Ext
 
         public static ConcurrentDictionary<string, string> waitcountkey = new ConcurrentDictionary<string, string>();
 
-        private static UsKSemaphoreSlim _FfmpegSemaphore = new UsKSemaphoreSlim(10);  // 最大并发为 10
+        private static SemaphoreSlim _FfmpegSemaphore = new SemaphoreSlim(10);  // 最大并发为 10
         private static readonly object _semaphoreLock = new object();     // 保护信号量操作
 
         private static Thread _uploadThread;
@@ -331,13 +331,13 @@ namespace Us.Standard.Ext
                     // 释放旧的信号量
                     _FfmpegSemaphore.Dispose();
                     // 创建新信号量，可用计数和最大计数都设为 maxCount
-                    _FfmpegSemaphore = new UsKSemaphoreSlim(maxCount);
+                    _FfmpegSemaphore = new SemaphoreSlim(maxCount);
                     KScsRunTools.KSceenShot_Log($"配置信息:并发采集线程：{maxCount}");
                 }
                 catch
                 {
                     // 若处理失败，回退到默认值
-                    _FfmpegSemaphore = new UsKSemaphoreSlim(10);
+                    _FfmpegSemaphore = new SemaphoreSlim(10);
                 }
             }
         }
