@@ -226,7 +226,6 @@ namespace Us.Standard.Ext
             {
                 try
                 {
-                    var now = UsKDateTools.Now();
                     var nextTick = KCrpThreadTools.GetNextAlignedTime(UsKDateTools.Now(), ScanIntervalSeconds);
 
                     // 分段睡眠（每 500ms），避免长时间阻塞无法退出

@@ -15,6 +15,6 @@ namespace Us.Standard.Ext
         /// <summary>
         /// rtsp 日志开关开启日期
         /// </summary>
-        public static DateTime rtsp_log_time = (DateTime)(string.Format("2099-12-31 23:59:59").Ext_ToDateTime());
+        public static DateTime rtsp_log_time = (DateTime)"2099-12-31 23:59:59".Ext_ToDateTime();
     }
 }

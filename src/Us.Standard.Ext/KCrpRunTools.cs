@@ -26,8 +26,7 @@ namespace Us.Standard.Ext
             };
             r1.save_one = KCrpConfigTools._crp2config.is_save_one_image ;
 
-            APIResult r = new APIResult();
-            r = await KScsTools.screenshot(r1);
+            APIResult r = await KScsTools.screenshot(r1);
 
             if (r.result == 0)
             {
@@ -292,8 +291,7 @@ namespace Us.Standard.Ext
 
             r1.save_one = KCrpConfigTools._crp2config.is_save_one_image ;
 
-            APIResult r = new APIResult();
-            r = await KScsTools.screenshot_count(r1);
+            APIResult r = await KScsTools.screenshot_count(r1);
 
 
             KNCrp_RoomHCInterface item = new KNCrp_RoomHCInterface

@@ -13,11 +13,9 @@ public class KVcsThumbnail
         {
             // RTMP流地址
             var streamUrl = "rtmp://"+KVcsRtspService._config.srs_local_ip+"/"+ body.request.App+"/"+body.request.Stream;
-            // 输出路径
-            string outputPath = sPath;
             try
             {
-                await CaptureWithFFmpegAsync(streamUrl, outputPath);
+                await CaptureWithFFmpegAsync(streamUrl, sPath);
             }
             catch (Exception ex)
             {
@@ -58,7 +56,7 @@ public class KVcsThumbnail
                 if (!exited)
                 {
                     try { process.Kill(); } catch { }
-                    UsKLogTools.W($"[截图] FFmpeg超时({5}秒)，已强制Kill: input={input}", null);
+                    UsKLogTools.W($"[截图] FFmpeg超时(5秒)，已强制Kill: input={input}", null);
                     return;
                 }
 

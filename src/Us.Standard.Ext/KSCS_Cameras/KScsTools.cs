@@ -20,9 +20,7 @@ namespace Us.Standard.Ext
 
         public async static Task<APIResult> kiop_config(KRtspServerConfig_Odata_CRP config)
         {
-            APIResult result = new APIResult() { isSuccess = false };
-
-            result  = await KScsConfigTools.SaveConfig(config);
+            APIResult result = await KScsConfigTools.SaveConfig(config);
 
 
             return result;
@@ -32,9 +30,7 @@ namespace Us.Standard.Ext
 
         public async static Task<APIResult> screenshot(KCrpEntity_Response item)
         {
-            APIResult result = new APIResult();
-
-            result = await KScsRunTools.KSceenShotIn(item);
+            APIResult result = await KScsRunTools.KSceenShotIn(item);
 
             return result;
         }
@@ -42,9 +38,7 @@ namespace Us.Standard.Ext
 
         public async static Task<APIResult> screenshot_count(KCrpEntity_Response item)
         {
-            APIResult result = new APIResult();
-
-            result = await KScsRunTools.KSceenShot_CountIn(item);
+            APIResult result = await KScsRunTools.KSceenShot_CountIn(item);
 
             return result;
         }
@@ -52,9 +46,7 @@ namespace Us.Standard.Ext
 
         public async static Task<APIResult> screenshot_count_file(KCrpEntity_Response item)
         {
-            APIResult result = new APIResult();
-
-            result = await KScsRunTools.KSceenShot_CountIn_File(item);
+            APIResult result = await KScsRunTools.KSceenShot_CountIn_File(item);
 
             return result;
         }

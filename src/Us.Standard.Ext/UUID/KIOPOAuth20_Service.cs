@@ -76,7 +76,7 @@ public class KIOPOAuth20_Service : UUIDBaseService
             //用标准化的URL转换 否则出错
             sLocalURL = UsURLTools.UsURLEncode(sLocalURL);
 
-            _URL = string.Format(ssourl, entity.appid, sLocalURL, entity.statecode); ;
+            _URL = string.Format(ssourl, entity.appid, sLocalURL, entity.statecode);
 
             _URL = UsHTTPAgentTools.UsSendMsgAgentCheck(entity, _URL, UsHTTPMethod.Bank, sLocalURL);
 
@@ -160,8 +160,7 @@ public class KIOPOAuth20_Service : UUIDBaseService
             {
                 try
                 {
-                    string _URL = "";
-                    _URL = entity.url_basic + entity.url_code;
+                    string _URL = entity.url_basic + entity.url_code;
 
                     _URL = string.Format(_URL, entity.appid, entity.appsecret);
                     _URL = UsHTTPAgentTools.UsSendMsgAgentCheck(entity, _URL, UsHTTPMethod.Get, "");
@@ -170,8 +169,7 @@ public class KIOPOAuth20_Service : UUIDBaseService
                     if (k.result == 0)
                     {
                         string ss = k.msg;
-                        OAuth20_AccessToken_HT _Ht = new OAuth20_AccessToken_HT();
-                        _Ht = UsKJSONTools.DeserializeObject<OAuth20_AccessToken_HT>(ss);
+                        OAuth20_AccessToken_HT _Ht = UsKJSONTools.DeserializeObject<OAuth20_AccessToken_HT>(ss);
                         if (_Ht.errcode == 0)
                         {
                             _Acs = new OAuth20_AccessToken_Cache();
@@ -219,8 +217,7 @@ public class KIOPOAuth20_Service : UUIDBaseService
             re.result = 0;
             try
             {
-                string _URL = "";
-                _URL = entity.url_basic + entity.url_code;
+                string _URL = entity.url_basic + entity.url_code;
 
                 OAuth20_AccessTokenRequest _AcsSe = new OAuth20_AccessTokenRequest();
                 _AcsSe.appid = entity.appid;
@@ -235,8 +232,7 @@ public class KIOPOAuth20_Service : UUIDBaseService
                 if (k.result == 0)
                 {
                     string ss = k.msg;
-                    OAuth20_AccessTokenResponse _AcsHTResolve = new OAuth20_AccessTokenResponse();
-                    _AcsHTResolve = UsKJSONTools.DeserializeObject<OAuth20_AccessTokenResponse>(ss);
+                    OAuth20_AccessTokenResponse _AcsHTResolve = UsKJSONTools.DeserializeObject<OAuth20_AccessTokenResponse>(ss);
                     if (_AcsHTResolve.errcode == 0)
                     {
                         re.data = _AcsHTResolve;
@@ -290,9 +286,7 @@ public class KIOPOAuth20_Service : UUIDBaseService
         private APIResult UsOAuth20_One_GetUserDeviceInfo(UUIDConfig_Set entity,string AccessToken)
         {
             apiResult.result = 0;
-            string _URL = "";
-
-            _URL = entity.url_basic + entity.url_accesstoken;
+            string _URL = entity.url_basic + entity.url_accesstoken;
             _URL = string.Format(_URL, AccessToken);
 
             _URL = UsHTTPAgentTools.UsSendMsgAgentCheck(entity, _URL, UsHTTPMethod.Post,"");
@@ -303,8 +297,7 @@ public class KIOPOAuth20_Service : UUIDBaseService
             {
                 string ss = k.msg;
                 UsKLogTools.D("IOP:" + ss);
-                OAuth20_UserInfoResponse _UifResolve = new OAuth20_UserInfoResponse();
-                _UifResolve = UsKJSONTools.DeserializeObject<OAuth20_UserInfoResponse>(ss);
+                OAuth20_UserInfoResponse _UifResolve = UsKJSONTools.DeserializeObject<OAuth20_UserInfoResponse>(ss);
                 if (_UifResolve.errcode == 0)
                 {
                     //解析数据

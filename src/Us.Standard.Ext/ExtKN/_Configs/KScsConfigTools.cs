@@ -74,7 +74,6 @@ namespace Us.Standard.Ext
             entity.roomlist = config.roomlist;
             entity.updatekey = UsKDateTools.UsToolsGetNow();
             //构建加载请求
-            //构建加载请求
             var videolist = entity.videolist;
 
             var dict = new Dictionary<string, KN_K_Crp_Config_RoomVideoItem>();
