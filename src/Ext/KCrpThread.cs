@@ -578,7 +578,7 @@ namespace Us.Standard.Ext
                             {
                                 waitcountkey.TryRemove(currentItem.key, out _);
 
-                                // ✅ 任务完成后释放名额
+                                // 任务完成后释放名额
                                 _countSemaphore.Release();
 
                                 // 减少运行计数

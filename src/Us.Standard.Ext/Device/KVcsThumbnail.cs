@@ -47,7 +47,7 @@ public class KVcsThumbnail
             {
                 process.Start();
 
-                // 【方案A：异步读取 + 带超时等待】
+                // 异步读取 + 带超时等待
                 var stderrTask = process.StandardError.ReadToEndAsync();
                 var stdoutTask = process.StandardOutput.ReadToEndAsync();
 

@@ -24,7 +24,7 @@ namespace Us.Standard.Ext
         public SrsMethod type { get; set; }
         public SrsVideoType vtype { get; set; }
         public KRtspParaIn? rtspParaIn { get; set; } = null; // 可选，rtsp参数
-        public string? roomid { get; set; } = null; // 添加roomid字段
+        public string? roomid { get; set; } = null;
     }
 
     public class SrsHookRequest

@@ -284,7 +284,7 @@ namespace Us.Standard.Ext
         }
 
         /// <summary>
-        /// 调用 API1 获取全量流列表
+        /// 调用 SRS API 获取全量流列表
         /// </summary>
         private static async Task<List<SrsStreamInfo>> GetAllStreamsAsync(HttpClient httpClient, string srsApiUrl)
         {
@@ -333,7 +333,7 @@ namespace Us.Standard.Ext
         }
 
         /// <summary>
-        /// 调用 API2 获取单条流详情，流已消失时返回 null
+        /// 调用 SRS API 获取单条流详情，流已消失时返回 null
         /// </summary>
         private static async Task<string?> GetStreamDetailAsync(HttpClient httpClient, string srsApiUrl, string streamId)
         {
@@ -365,7 +365,7 @@ namespace Us.Standard.Ext
         }
 
         /// <summary>
-        /// 调用 API3 踢出单个客户端
+        /// 调用 SRS API 踢出单个客户端
         /// </summary>
         private static async Task<bool> KickClientAsync(HttpClient httpClient, string srsApiUrl, string clientId, string streamName)
         {
