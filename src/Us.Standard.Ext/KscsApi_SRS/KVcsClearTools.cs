@@ -50,7 +50,7 @@ namespace Us.Standard.Ext
             }
 
 
-            UsKLogTools.D($"[僵尸流清理] 服务启动，清理间隔={SUSPICIOUS_CONFIRM_SECONDS}秒，确认时间={SUSPICIOUS_CONFIRM_SECONDS}秒");
+            UsKLogTools.D($"[僵尸流清理] 服务启动，清理间隔={CLEAN_INTERVAL_MS / 1000}秒，确认时间={SUSPICIOUS_CONFIRM_SECONDS}秒");
             _ = Task.Run(async () =>
             {
                 // 等待 SRS 完全初始化
